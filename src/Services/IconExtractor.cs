@@ -45,7 +45,12 @@ namespace FileInfoBuilder.Services
                             continue;
                         foreach (var name in ReadDirectory(reader, type.Offset))
                         {
-                            byte[] data = ReadData(peReader, reader, name.Offset);
+                            // The first language below the name leads to the data entry, whose
+                            // RVA and size give the resource's bytes.
+                            reader.Offset = ReadDirectory(reader, name.Offset)[0].Offset;
+                            int rva = reader.ReadInt32();
+                            int size = reader.ReadInt32();
+                            byte[] data = peReader.GetSectionData(rva).GetReader().ReadBytes(size);
                             if (type.Id == RT_ICON)
                                 images[name.Id] = data;
                             else
@@ -80,18 +85,6 @@ namespace FileInfoBuilder.Services
                 entries.Add((reader.ReadUInt32(), (int)(reader.ReadUInt32() & 0x7FFFFFFF)));
             }
             return entries;
-        }
-
-        /// <summary>
-        /// Follows the first language below a name entry to its data entry and returns the bytes
-        /// it points at.
-        /// </summary>
-        private static byte[] ReadData(PEReader peReader, BlobReader reader, int nameOffset)
-        {
-            reader.Offset = ReadDirectory(reader, nameOffset)[0].Offset;
-            int rva = reader.ReadInt32();
-            int size = reader.ReadInt32();
-            return peReader.GetSectionData(rva).GetReader().ReadBytes(size);
         }
 
         /// <summary>
