@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace FileInfoBuilder.Services
 {
@@ -44,12 +45,14 @@ namespace FileInfoBuilder.Services
 
                         view.Execute();
                         dynamic record = view.Fetch();
+                        Marshal.FinalReleaseComObject(view);
                         // Fetch returns null when no row matches, i.e. the package does not define
                         // the property.
                         if (record != null)
                         {
                             // StringData field indexes start at 1.
                             string deducedName = record.StringData(1)?.ToString();
+                            Marshal.FinalReleaseComObject(record);
                             if (deducedName == null)
                                 deducedName = "#DNF#";
                             return deducedName;
@@ -58,12 +61,12 @@ namespace FileInfoBuilder.Services
                     }
                     finally
                     {
-                        database = null;
+                        Marshal.FinalReleaseComObject(database);
                     }
                 }
                 finally
                 {
-                    installer = null;
+                    Marshal.FinalReleaseComObject(installer);
                 }
             }
             catch

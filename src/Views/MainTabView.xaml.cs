@@ -24,6 +24,12 @@ namespace FileInfoBuilder.Views
         /// </summary>
         string FullFilePath = "";
 
+        /// <summary>
+        /// The worker building the report for FullFilePath. Reports from workers started earlier
+        /// are dropped when they finish.
+        /// </summary>
+        BackgroundWorker FileProcessor;
+
         public MainTabView()
         {
             InitializeComponent();
@@ -59,7 +65,7 @@ namespace FileInfoBuilder.Views
             FullFilePath = FilePath;
             Detections_Output.Text = "";
             LoadingBar.Visibility = Visibility.Visible;
-            BackgroundWorker FileProcessor = new BackgroundWorker();
+            FileProcessor = new BackgroundWorker();
             FileProcessor.DoWork += FileProcessor_DoWork;
             FileProcessor.RunWorkerCompleted += FileProcessor_RunWorkerCompleted;
             FileProcessor.RunWorkerAsync(FilePath);
@@ -76,11 +82,14 @@ namespace FileInfoBuilder.Views
         }
 
         /// <summary>
-        /// Raised on the thread that started the worker, so the controls can be updated here.
+        /// Raised on the thread that started the worker, so the controls can be updated here. A
+        /// failure in GetFileInfo, such as a folder or an unreadable file, becomes the report.
         /// </summary>
         private void FileProcessor_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            string FileInfo = e.Result as string;
+            if (sender != FileProcessor)
+                return;
+            string FileInfo = e.Error != null ? "Error: " + e.Error.Message : e.Result as string;
             LoadingBar.Visibility = Visibility.Collapsed;
             Detections_Output.Text = FileInfo;
         }
@@ -255,12 +264,21 @@ namespace FileInfoBuilder.Views
             {
 
 
-                if (File.Exists(dlg.FileName))
+                try
                 {
-                    File.Delete(dlg.FileName);
+                    if (File.Exists(dlg.FileName))
+                    {
+                        File.Delete(dlg.FileName);
 
+                    }
+                    File.WriteAllText(dlg.FileName, Detections_Output.Text);
                 }
-                File.WriteAllText(dlg.FileName, Detections_Output.Text);
+                catch (Exception ex)
+                {
+                    // A place that can't be written, such as beside a file under Program Files,
+                    // is reported instead of closing the window with the report unsaved.
+                    MessageBox.Show(ex.Message, "Save failed");
+                }
             }
         }
 
