@@ -46,8 +46,8 @@ namespace FileInfoBuilder.Views
             // first is reported.
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                var drives = (string[])e.Data.GetData(DataFormats.FileDrop);
-                string FilePath = drives[0];
+                var files = (string[])e.Data.GetData(DataFormats.FileDrop);
+                string FilePath = files[0];
                 GetFileInfoThread(FilePath);
 
             }
@@ -100,7 +100,7 @@ namespace FileInfoBuilder.Views
                 return "";
 
             FileInfo fi = new FileInfo(FilePath);
-            var MMBPversion = FileVersionInfo.GetVersionInfo(FilePath);
+            var versionInfo = FileVersionInfo.GetVersionInfo(FilePath);
 
             string FileInfo = "";
 
@@ -109,11 +109,11 @@ namespace FileInfoBuilder.Views
             // from their Property table instead of the version resource.
             if (fi.Extension.ToLower() != ".msi")
             {
-                FileInfo += $"CompanyName: {MMBPversion.CompanyName}{Environment.NewLine}";
-                FileInfo += $"Comments: {MMBPversion.Comments}{Environment.NewLine}";
-                FileInfo += $"SELVEBEX File Version: {MMBPversion.FileMajorPart}.{MMBPversion.FileMinorPart}.{MMBPversion.FileBuildPart}.{MMBPversion.FilePrivatePart}{Environment.NewLine}";
-                FileInfo += $"File Version: {MMBPversion.FileVersion}{Environment.NewLine}";
-                FileInfo += $"Product Version: {MMBPversion.ProductVersion?.Replace(",", ".")}{Environment.NewLine}";
+                FileInfo += $"CompanyName: {versionInfo.CompanyName}{Environment.NewLine}";
+                FileInfo += $"Comments: {versionInfo.Comments}{Environment.NewLine}";
+                FileInfo += $"SELVEBEX File Version: {versionInfo.FileMajorPart}.{versionInfo.FileMinorPart}.{versionInfo.FileBuildPart}.{versionInfo.FilePrivatePart}{Environment.NewLine}";
+                FileInfo += $"File Version: {versionInfo.FileVersion}{Environment.NewLine}";
+                FileInfo += $"Product Version: {versionInfo.ProductVersion?.Replace(",", ".")}{Environment.NewLine}";
             }
             else
             {
