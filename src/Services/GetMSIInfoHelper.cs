@@ -51,11 +51,11 @@ namespace FileInfoBuilder.Services
                         if (record != null)
                         {
                             // StringData field indexes start at 1.
-                            string deducedName = record.StringData(1)?.ToString();
+                            string propertyValue = record.StringData(1)?.ToString();
                             Marshal.FinalReleaseComObject(record);
-                            if (deducedName == null)
-                                deducedName = "#DNF#";
-                            return deducedName;
+                            if (propertyValue == null)
+                                propertyValue = "#DNF#";
+                            return propertyValue;
                         }
                         return "#DNF#";
                     }
